@@ -1,0 +1,6 @@
+namespace norvivia
+{
+    public partial class App
+    {
+    }
+}
