@@ -14,10 +14,8 @@ using System.Windows.Threading;
 
 using PSW = sharpwrapi_Win32;
 using System.Collections;
-using norvivia.HelperClass;
 using norvivia.Model;
 using System.Diagnostics.Eventing.Reader;
-using norvivia.Services;
 using System.Text.RegularExpressions;
 
 namespace norvivia

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using DevExpress.Xpf.Core.Serialization;
-using DevExpress.Utils;
 
 namespace norvivia.Model
 {
@@ -1353,6 +1351,28 @@ namespace norvivia.Model
                 }
                 writer.WriteLine("");
             }
+        }
+
+        /// <summary>
+        /// Reads the "00-11-22$Vendor" lines of an OUI file such as Data/oui.txt into vendors whose
+        /// Bssid is in the "00:11:22" form that FromNetwork compares. A missing file gives no vendors.
+        /// </summary>
+        public static List<Vendor> ReadOuiFile(string path)
+        {
+            var vendors = new List<Vendor>();
+            if (!File.Exists(path))
+            {
+                return vendors;
+            }
+            foreach (string line in File.ReadAllLines(path))
+            {
+                string[] parts = line.Split(new char[] { '$' }, 2);
+                if (parts.Length == 2)
+                {
+                    vendors.Add(new Vendor() { Bssid = parts[0].Trim().Replace('-', ':'), VendorName = parts[1].Trim() });
+                }
+            }
+            return vendors;
         }
 
         /// <summary>

@@ -40,6 +40,38 @@ namespace norvivia.Model
         public int AvailableCount { get; set; }
         public string ChannelWidth { get; set; }
         
+        /// <summary>
+        /// The row of one listed network, its signal in the display unit: dBm, or percent for any
+        /// other unit. Either way the bar runs from -100 dBm to -50 dBm, so that
+        /// ProgressForegroundConverter reads the same level from Strength in both units.
+        /// </summary>
+        public static NetworkGridData FromNetworkItem(NetworkItems.NetworkItem ni, string displayUnit)
+        {
+            bool dBm = displayUnit == "dBm";
+            int percent = Shared.CalculateRssiInPercent(ni.Rssi);
+            return new NetworkGridData
+            {
+                SSID = ni.Ssid,
+                NetworkMode = ni.NetworkMode,
+                SignalStrength = dBm ? ni.Rssi : percent,
+                Strength = dBm ? ni.Rssi + 100 : percent,
+                ProgressMax = dBm ? 50 : 100,
+                SignalProgressColor = Shared.GetProgressBarColor(percent),
+                Security = string.Format("{0} ({1})", Shared.GetAuthAlgorithmTypeName(ni.DefaultAuth), Shared.GetDefaultEncryptionAuth(ni.DefaultEncryption)),
+                Vendor = ni.VendorBssid,
+                BSSID = ni.Bssid,
+                Channels = ni.Channel,
+                Frequency = ni.FrequencyS,
+                NetworkType = ni.NetworkType,
+                IsConnected = ni.Connected,
+                IsSecure = ni.IsSecure,
+                DisplayUnit = displayUnit,
+                IsChecked = ni.Charted,
+                IsLocated = ni.LocatedNetwork,
+                LocateText = ni.LocatedNetwork ? "Locating" : ""
+            };
+        }
+
     }
     #endregion
 

@@ -1,0 +1,121 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using norvivia.Model;
+using Xunit;
+
+namespace norvivia.Tests
+{
+    public class NetworkItemsTests
+    {
+        internal static readonly List<Vendor> Vendors = new List<Vendor>
+        {
+            new Vendor { Bssid = "00:03:93", VendorName = "Apple, Inc." },
+            new Vendor { Bssid = "00:1B:63", VendorName = "Apple" },
+            new Vendor { Bssid = "00:50:F2", VendorName = "Microsoft" }
+        };
+
+        /// <summary>
+        /// Adapter A sees a connected 5 GHz network with a secondary channel, a stronger one and an
+        /// open one; adapter B sees the connected network's access point again and a hidden network.
+        /// </summary>
+        internal static void WriteTwoAdapterScan()
+        {
+            ScanFile.Write(
+                ScanFile.Line("Adapter A", "Strong", "00:50:F2:00:00:03", -45, 2437000, 7, 1, "WPA_PSK", "TKIP", 0, 0),
+                ScanFile.Line("Adapter A", "Cafe", "00:1b:63:00:00:01", -70, 2412000, 6, 0, "OPEN", "NONE", 0, 0),
+                ScanFile.Line("Adapter A", "Home", "00:03:93:00:00:02", -60, 5180000, 8, 1, "RSNA_PSK", "CCMP", 1, 40),
+                ScanFile.Line("Adapter B", "Home", "00:03:93:00:00:02", -65, 5180000, 8, 1, "RSNA_PSK", "CCMP", 0, 40),
+                ScanFile.Line("Adapter B", " ", "00:50:F2:00:00:04", -90, 2462000, 6, 1, "RSNA", "CCMP", 0, 0));
+        }
+
+        [Fact]
+        public void ListsTheScannedNetworksConnectedFirstThenStrongest()
+        {
+            WriteTwoAdapterScan();
+            using (var networkItems = new NetworkItems(Vendors))
+            {
+                networkItems.Refresh(0, 5, Vendors);
+
+                List<NetworkItems.NetworkItem> items = networkItems.Items;
+                Assert.Equal(new[] { "Home", "Strong", "Home", "Cafe", "<Non-broadcasted>" }, items.Select(ni => ni.Ssid));
+                Assert.Equal(new[] { -60, -45, -65, -70, -90 }, items.Select(ni => ni.Rssi));
+
+                NetworkItems.NetworkItem home = items[0];
+                Assert.True(home.Connected);
+                Assert.Equal("Adapter A", home.AdapterName);
+                Assert.Equal("Apple, Inc.", home.VendorBssid);
+                Assert.Equal("36, 40", home.Channel);
+                Assert.Equal("5180, 5200", home.FrequencyS);
+                Assert.Equal(5180, home.Frequency);
+                Assert.Equal("RSNA_PSK", home.DefaultAuth);
+                Assert.Equal("CCMP", home.DefaultEncryption);
+                Assert.Equal("802.11ac", home.NetworkMode);
+                Assert.True(home.IsSecure);
+                Assert.Equal("Apple", items[3].VendorBssid);
+                Assert.Equal("1", items[3].Channel);
+                Assert.False(items[3].IsSecure);
+
+                Assert.Equal(4, networkItems.UniqueSsidCount);
+                Assert.Equal(4, networkItems.UniqueBssidCount);
+            }
+        }
+
+        [Fact]
+        public void GridRowsShowTheSignalInTheDisplayUnit()
+        {
+            WriteTwoAdapterScan();
+            using (var networkItems = new NetworkItems(Vendors))
+            {
+                networkItems.Refresh(0, 5, Vendors);
+                NetworkItems.NetworkItem home = networkItems.Items[0];
+
+                NetworkGridData dBm = NetworkGridData.FromNetworkItem(home, "dBm");
+                Assert.Equal(-60, dBm.SignalStrength);
+                Assert.Equal(40, dBm.Strength);
+                Assert.Equal(50, dBm.ProgressMax);
+                Assert.Equal("WPA2/PSK (AES-CCMP)", dBm.Security);
+                Assert.Equal("Apple, Inc.", dBm.Vendor);
+                Assert.Equal("36, 40", dBm.Channels);
+                Assert.True(dBm.IsConnected);
+
+                NetworkGridData percent = NetworkGridData.FromNetworkItem(home, "Percent");
+                Assert.Equal(80, percent.SignalStrength);
+                Assert.Equal(80, percent.Strength);
+                Assert.Equal(100, percent.ProgressMax);
+                Assert.Equal("Green", percent.SignalProgressColor);
+
+                NetworkGridData cafe = NetworkGridData.FromNetworkItem(networkItems.Items[3], "Percent");
+                Assert.Equal("Open (None)", cafe.Security);
+                Assert.Equal("Red", cafe.SignalProgressColor);
+            }
+        }
+
+        [Fact]
+        public void ReadsTheOuiFileIntoVendors()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllLines(path, new[] { "00-03-93$Apple, Inc.", "", "F0-9F-C2$Ubiquiti Networks Inc." });
+
+            List<Vendor> vendors = NetworkItems.ReadOuiFile(path);
+
+            Assert.Equal(new[] { "00:03:93", "F0:9F:C2" }, vendors.Select(v => v.Bssid));
+            Assert.Equal(new[] { "Apple, Inc.", "Ubiquiti Networks Inc." }, vendors.Select(v => v.VendorName));
+            File.Delete(path);
+            Assert.Empty(NetworkItems.ReadOuiFile(path));
+        }
+
+        [Fact]
+        public void TheShippedOuiFileNamesTheSampleScansVendors()
+        {
+            List<Vendor> vendors = NetworkItems.ReadOuiFile("Data/oui.txt");
+            ScanFile.Write(File.ReadAllLines("../../../../stubs/wlan-scan.txt"));
+            using (var networkItems = new NetworkItems(vendors))
+            {
+                networkItems.Refresh(0, 5, vendors);
+                Assert.Equal(7, networkItems.Items.Count);
+                Assert.DoesNotContain(networkItems.Items, ni => ni.VendorBssid == "Unknown");
+            }
+        }
+    }
+}
