@@ -117,5 +117,83 @@ namespace norvivia.Tests
                 Assert.DoesNotContain(networkItems.Items, ni => ni.VendorBssid == "Unknown");
             }
         }
+        [Fact]
+        public void CsvExportWritesEveryAdaptersNetworksWithoutStrayCommas()
+        {
+            WriteTwoAdapterScan();
+            using (var networkItems = new NetworkItems(Vendors))
+            using (var stream = new MemoryStream())
+            {
+                using (var writer = new StreamWriter(stream))
+                {
+                    NetworkItems.csvExport(writer, Vendors);
+                }
+                string[] lines = System.Text.Encoding.UTF8.GetString(stream.ToArray()).Split(new[] { "\r\n", "\n" }, System.StringSplitOptions.None);
+
+                Assert.Equal("Connected,SSID,Signal(dBm),Network Mode,Security,Vendor,BSSID,Channel,Frequency,Network Type,Adapter Description", lines[0]);
+                Assert.Equal("False,Strong,-45,802.11n,TKIP,Microsoft,00:50:F2:00:00:03,6,2437,Infrastructure,Adapter A", lines[1]);
+                Assert.Equal("True,Home,-60,802.11ac,CCMP,Apple  Inc.,00:03:93:00:00:02,36|40,5180|5200,Infrastructure,Adapter A", lines[3]);
+                Assert.Equal("", lines[4]);
+                Assert.Equal("False,<Non-broadcasted>,-90,802.11g,CCMP,Microsoft,00:50:F2:00:00:04,11,2462,Infrastructure,Adapter B", lines[6]);
+                Assert.Equal(new[] { "", "" }, lines.Skip(7));
+                Assert.Equal("Apple, Inc.", Vendors[0].VendorName);
+            }
+        }
+
+        [Fact]
+        public void LocatingScansOnlyTheSelectedAdapterAndChartsOnlyTheLocatedNetwork()
+        {
+            WriteTwoAdapterScan();
+            using (var networkItems = new NetworkItems(Vendors))
+            {
+                networkItems.clearChartingSetup();
+                networkItems.LocateSSID = "Home";
+                networkItems.LocateBSSID = "00:03:93:00:00:02";
+                networkItems.Refresh(1, 5, Vendors);
+
+                Assert.Equal(new[] { "Adapter B", "Adapter B" }, networkItems.Items.Select(ni => ni.AdapterName));
+                Assert.True(networkItems.Items[0].LocatedNetwork);
+                Assert.False(networkItems.Items[1].LocatedNetwork);
+                NetworkItems.HistoryItem point = Assert.Single(networkItems.RssiHistory);
+                Assert.Equal("Home 00:03:93:00:00:02", point.Name);
+                Assert.Equal(-65, point.Value);
+
+                networkItems.LocateSSID = null;
+                networkItems.LocateBSSID = null;
+                networkItems.Refresh(1, 5, Vendors);
+                Assert.Equal(5, networkItems.Items.Count);
+                Assert.DoesNotContain(networkItems.Items, ni => ni.LocatedNetwork);
+            }
+        }
+
+        [Fact]
+        public void ChartingFillsAndClearingEmptiesTheHistory()
+        {
+            ScanFile.Write(Enumerable.Range(10, 12).Select(i => ScanFile.Line("A", "Net" + i, "00:50:F2:00:00:" + i, -40 - i, 2412000, 6, 1, "WPA", "TKIP", 0, 0)).ToArray());
+            using (var networkItems = new NetworkItems(Vendors))
+            {
+                networkItems.clearChartingSetup();
+                networkItems.Refresh(0, 5, Vendors);
+                Assert.Empty(networkItems.RssiHistory);
+
+                networkItems.Items[5].Charted = true;
+                networkItems.Refresh(0, 5, Vendors);
+                Assert.Equal(new[] { "Net15 00:50:F2:00:00:15" }, networkItems.RssiHistory.Select(h => h.Name));
+                Assert.True(networkItems.Items[5].Charted);
+
+                networkItems.UsePercent = true;
+                Assert.Equal(90, networkItems.RssiHistory[0].Value);
+
+                networkItems.addAllNetworks();
+                networkItems.Refresh(0, 5, Vendors);
+                Assert.Equal(10, networkItems.RssiHistory.Count(h => h.Time == 0));
+                Assert.Single(networkItems.RssiHistory, h => h.Time == 5);
+
+                networkItems.clearChartingSetup();
+                Assert.Empty(networkItems.RssiHistory);
+                networkItems.Refresh(0, 5, Vendors);
+                Assert.Empty(networkItems.RssiHistory);
+            }
+        }
     }
 }

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Shapes;
 using System.Windows.Threading;
 using norvivia.Model;
 
@@ -17,6 +20,7 @@ namespace norvivia
     public partial class MainWindow : Window
     {
         private static readonly string[] sweepTypes = { "None", "Radar", "Sonar" };
+        private static readonly Brush[] chartBrushes = { Brushes.Lime, Brushes.DeepSkyBlue, Brushes.Orange, Brushes.Magenta, Brushes.Yellow, Brushes.Red, Brushes.White, Brushes.Cyan, Brushes.Pink, Brushes.Gold, Brushes.LightGreen };
 
         /// <summary>
         /// Polls at the PollingMethod interval; Settings stops it while it stores the choices.
@@ -28,6 +32,11 @@ namespace norvivia
         private Radar radar = new Radar(300);
         private Settings settings;
         private int selectedAdapter = 0;
+
+        /// <summary>
+        /// Beeps while a network is located, the faster the stronger its signal.
+        /// </summary>
+        private DispatcherTimer beepTimer = new DispatcherTimer();
 
         public MainWindow()
         {
@@ -49,6 +58,8 @@ namespace norvivia
                 properties["DnsAddress"] = ip.DnsAddresses.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork)?.ToString();
                 properties["GateWayAddress"] = ip.GatewayAddresses[0].Address.ToString();
             }
+            this.addressText.Text = string.Format("DNS Server: {0}   Gateway: {1}   Public IP:", properties["DnsAddress"], properties["GateWayAddress"]);
+            Task.Run(() => Shared.GetPublicIP()).ContinueWith(t => this.publicIpText.Text = t.Result, TaskScheduler.FromCurrentSynchronizationContext());
             Shared.DisplayUnit = "dBm";
             Shared.RadarTypes = Array.IndexOf(sweepTypes, "Radar");
 
@@ -57,6 +68,7 @@ namespace norvivia
 
             this.radar.ImageUpdate += Radar_ImageUpdate;
             this.radar.Start();
+            this.beepTimer.Tick += (sender, e) => System.Media.SystemSounds.Beep.Play();
 
             this.timer.Interval = TimeSpan.FromSeconds(PollSeconds());
             this.timer.Tick += (sender, e) => Poll();
@@ -73,7 +85,7 @@ namespace norvivia
         }
 
         /// <summary>
-        /// One scan: the grid's rows, the counts and the radar's items.
+        /// One scan: the grid's rows, the counts, the radar's items, the chart and the locate sound.
         /// </summary>
         private void Poll()
         {
@@ -91,12 +103,60 @@ namespace norvivia
             // A network keeps its angle from poll to poll, as it comes from its BSSID.
             this.radar.UpdateItems(this.networkItems.Items.Select((ni, i) => (IRadarItem)new CircleRadarItem(
                 i, 8, Shared.CalculateRssiInPercent(ni.Rssi), Math.Abs(ni.Bssid.GetHashCode() % 360), ni.Ssid,
-                ni.LocatedNetwork ? Color.Red : ni.Connected ? Color.Lime : Color.DeepSkyBlue)));
+                ni.LocatedNetwork ? System.Drawing.Color.Red : ni.Connected ? System.Drawing.Color.Lime : System.Drawing.Color.DeepSkyBlue)));
+
+            DrawChart();
+
+            NetworkGridData located = rows.FirstOrDefault(r => r.IsLocated);
+            if (located != null && Application.Current.Properties["LocateSound"].ToString() == "On")
+            {
+                // Setting the interval restarts the timer, so it is set only when it changes.
+                TimeSpan skip = TimeSpan.FromMilliseconds(Shared.GetLocateSoundSkip(located.SignalStrength, Shared.DisplayUnit));
+                if (this.beepTimer.Interval != skip)
+                {
+                    this.beepTimer.Interval = skip;
+                }
+                this.beepTimer.Start();
+            }
+            else
+            {
+                this.beepTimer.Stop();
+            }
+        }
+
+        /// <summary>
+        /// The signal history, one line per network: its value (0 to 100 %, or -100 to 0 dBm) against
+        /// its age, the newest on the right.
+        /// </summary>
+        private void DrawChart()
+        {
+            this.chartCanvas.Children.Clear();
+            List<NetworkItems.HistoryItem> history = this.networkItems.RssiHistory;
+            double width = this.chartCanvas.ActualWidth;
+            double height = this.chartCanvas.ActualHeight;
+            int oldest = Math.Max(1, history.Select(h => h.Time).DefaultIfEmpty(0).Max());
+            int line = 0;
+            foreach (IGrouping<string, NetworkItems.HistoryItem> series in history.GroupBy(h => h.Name))
+            {
+                Brush brush = chartBrushes[line % chartBrushes.Length];
+                var polyline = new Polyline { Stroke = brush, StrokeThickness = 2 };
+                foreach (NetworkItems.HistoryItem point in series.OrderByDescending(h => h.Time))
+                {
+                    double level = this.networkItems.UsePercent ? point.Value : point.Value + 100;
+                    polyline.Points.Add(new Point(width - width * point.Time / oldest, height - height * level / 100));
+                }
+                var label = new TextBlock { Text = series.Key, Foreground = brush };
+                Canvas.SetLeft(label, 4);
+                Canvas.SetTop(label, 4 + 16 * line);
+                this.chartCanvas.Children.Add(polyline);
+                this.chartCanvas.Children.Add(label);
+                line++;
+            }
         }
 
         private void Radar_ImageUpdate(object sender, ImageUpdateEventArgs e)
         {
-            var frame = (Bitmap)e.Image;
+            var frame = (System.Drawing.Bitmap)e.Image;
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 this.radarImage.Source = Shared.ConvertDrawingImageToWpfImage(frame);
@@ -160,6 +220,76 @@ namespace norvivia
         private void Glossary_Click(object sender, RoutedEventArgs e)
         {
             new Glossary { Owner = this }.Show();
+        }
+
+        private void Chart_Click(object sender, RoutedEventArgs e)
+        {
+            // The rows are made anew at each poll, so the network is found by its SSID and BSSID.
+            var box = (CheckBox)sender;
+            var row = (NetworkGridData)box.DataContext;
+            NetworkItems.NetworkItem ni = this.networkItems.Items.FirstOrDefault(x => x.Ssid == row.SSID && x.Bssid == row.BSSID);
+            if (ni != null)
+            {
+                ni.Charted = box.IsChecked == true;
+            }
+        }
+
+        private void ChartAll_Click(object sender, RoutedEventArgs e)
+        {
+            this.networkItems.addAllNetworks();
+            Poll();
+        }
+
+        private void ClearChart_Click(object sender, RoutedEventArgs e)
+        {
+            this.networkItems.clearChartingSetup();
+            DrawChart();
+        }
+
+        /// <summary>
+        /// Locates the selected network, or stops locating: then only the selected adapter is
+        /// scanned, and the network's row, radar item and beep mark it.
+        /// </summary>
+        private void Locate_Click(object sender, RoutedEventArgs e)
+        {
+            var row = this.networkGrid.SelectedItem as NetworkGridData;
+            if (Shared.IsLocate)
+            {
+                this.networkItems.LocateSSID = null;
+                this.networkItems.LocateBSSID = null;
+                Shared.IsLocate = false;
+                this.locateButton.Content = "Locate";
+            }
+            else if (row != null)
+            {
+                this.networkItems.LocateSSID = row.SSID;
+                this.networkItems.LocateBSSID = row.BSSID;
+                Shared.IsLocate = true;
+                this.locateButton.Content = "Stop Locating";
+            }
+            Poll();
+        }
+
+        private void Export_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new Microsoft.Win32.SaveFileDialog { Filter = "CSV files (*.csv)|*.csv", FileName = "networks.csv" };
+            if (dialog.ShowDialog(this) == true)
+            {
+                using (var writer = new System.IO.StreamWriter(dialog.FileName))
+                {
+                    NetworkItems.csvExport(writer, this.vendorList);
+                }
+            }
+        }
+
+        private void AdapterToggle_Click(object sender, RoutedEventArgs e)
+        {
+            this.adapterStateText.Text = "Adapter: " + ControlCmd.toggleEnableState(Application.Current.Properties["AdapterName"] as string);
+        }
+
+        private void WirelessNetworks_Click(object sender, RoutedEventArgs e)
+        {
+            NetworkItems.ShowNetworkConnectionDialog(Application.Current.Properties["AdapterName"] as string);
         }
     }
 }
