@@ -106,6 +106,24 @@ namespace norvivia.Tests
         }
 
         [Fact]
+        public void AVendorFoundOnlineIsAppendedToTheOuiFileAndReadBack()
+        {
+            string original = File.ReadAllText("Data/oui.txt");
+            try
+            {
+                NetworkItems.UpdateOuiFile("AA:BB:CC", "Example Vendor");
+                Vendor added = NetworkItems.ReadOuiFile("Data/oui.txt").Last();
+                Assert.Equal("AA:BB:CC", added.Bssid);
+                Assert.Equal("Example Vendor", added.VendorName);
+                Assert.EndsWith("AA-BB-CC$Example Vendor" + System.Environment.NewLine, File.ReadAllText("Data/oui.txt"));
+            }
+            finally
+            {
+                File.WriteAllText("Data/oui.txt", original);
+            }
+        }
+
+        [Fact]
         public void TheShippedOuiFileNamesTheSampleScansVendors()
         {
             List<Vendor> vendors = NetworkItems.ReadOuiFile("Data/oui.txt");

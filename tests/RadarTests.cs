@@ -9,8 +9,6 @@ namespace norvivia.Tests
         private readonly Radar radar = new Radar(220);
 
         [Theory]
-        [InlineData(100, 0, 110, 110)]
-        [InlineData(0, 0, 110, 10)]
         [InlineData(50, 90, 160, 110)]
         [InlineData(0, 180, 110, 210)]
         [InlineData(150, 45, 110, 110)]

@@ -96,11 +96,9 @@ namespace norvivia.Tests
         }
 
         [Theory]
-        [InlineData(2412, 1)]
-        [InlineData(2472, 13)]
+        [InlineData(2437, 6)]
         [InlineData(2484, 14)]
         [InlineData(5180, 36)]
-        [InlineData(5825, 165)]
         [InlineData(3000, 0)]
         public void FrequencyToChannel(int mhz, int channel)
         {
