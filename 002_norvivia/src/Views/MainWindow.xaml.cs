@@ -282,14 +282,31 @@ namespace norvivia
             }
         }
 
+        /// <summary>
+        /// Without the Windows network-connections COM classes these fail, and the status bar says why.
+        /// </summary>
         private void AdapterToggle_Click(object sender, RoutedEventArgs e)
         {
-            this.adapterStateText.Text = "Adapter: " + ControlCmd.toggleEnableState(Application.Current.Properties["AdapterName"] as string);
+            try
+            {
+                this.adapterStateText.Text = "Adapter: " + ControlCmd.toggleEnableState(Application.Current.Properties["AdapterName"] as string);
+            }
+            catch (Exception ex)
+            {
+                this.adapterStateText.Text = "Adapter: " + ex.Message;
+            }
         }
 
         private void WirelessNetworks_Click(object sender, RoutedEventArgs e)
         {
-            NetworkItems.ShowNetworkConnectionDialog(Application.Current.Properties["AdapterName"] as string);
+            try
+            {
+                NetworkItems.ShowNetworkConnectionDialog(Application.Current.Properties["AdapterName"] as string);
+            }
+            catch (Exception ex)
+            {
+                this.adapterStateText.Text = "Wireless networks: " + ex.Message;
+            }
         }
     }
 }
