@@ -39,11 +39,6 @@ namespace norvivia
             this.timer.Start();
         }
 
-        public void Stop()
-        {
-            this.timer.Stop();
-        }
-
         /// <summary>
         /// Replaces the items drawn from the next frame on.
         /// </summary>

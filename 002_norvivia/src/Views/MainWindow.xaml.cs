@@ -60,8 +60,8 @@ namespace norvivia
             }
             this.addressText.Text = string.Format("DNS Server: {0}   Gateway: {1}   Public IP:", properties["DnsAddress"], properties["GateWayAddress"]);
             Task.Run(() => Shared.GetPublicIP()).ContinueWith(t => this.publicIpText.Text = t.Result, TaskScheduler.FromCurrentSynchronizationContext());
-            Shared.DisplayUnit = "dBm";
-            Shared.RadarTypes = Array.IndexOf(sweepTypes, "Radar");
+            Shared.DisplayUnit = properties["DisplayUnit"].ToString();
+            Shared.RadarTypes = Array.IndexOf(sweepTypes, properties["SweepType"].ToString());
 
             this.vendorList = NetworkItems.ReadOuiFile("Data/oui.txt");
             this.networkItems = new NetworkItems(this.vendorList);
