@@ -58,6 +58,7 @@ namespace norvivia.Tests
 
                 Assert.Equal(4, networkItems.UniqueSsidCount);
                 Assert.Equal(4, networkItems.UniqueBssidCount);
+                Assert.Equal(new[] { "Adapter A", "Adapter B" }, networkItems.Adapters);
             }
         }
 
@@ -135,18 +136,25 @@ namespace norvivia.Tests
                 Assert.DoesNotContain(networkItems.Items, ni => ni.VendorBssid == "Unknown");
             }
         }
+        private static string[] Export(List<Vendor> vendors)
+        {
+            using (var stream = new MemoryStream())
+            {
+                using (var writer = new StreamWriter(stream))
+                {
+                    NetworkItems.csvExport(writer, vendors);
+                }
+                return System.Text.Encoding.UTF8.GetString(stream.ToArray()).Split(new[] { "\r\n", "\n" }, System.StringSplitOptions.None);
+            }
+        }
+
         [Fact]
         public void CsvExportWritesEveryAdaptersNetworksWithoutStrayCommas()
         {
             WriteTwoAdapterScan();
             using (var networkItems = new NetworkItems(Vendors))
-            using (var stream = new MemoryStream())
             {
-                using (var writer = new StreamWriter(stream))
-                {
-                    NetworkItems.csvExport(writer, Vendors);
-                }
-                string[] lines = System.Text.Encoding.UTF8.GetString(stream.ToArray()).Split(new[] { "\r\n", "\n" }, System.StringSplitOptions.None);
+                string[] lines = Export(Vendors);
 
                 Assert.Equal("Connected,SSID,Signal(dBm),Network Mode,Security,Vendor,BSSID,Channel,Frequency,Network Type,Adapter Description", lines[0]);
                 Assert.Equal("False,Strong,-45,802.11n,TKIP,Microsoft,00:50:F2:00:00:03,6,2437,Infrastructure,Adapter A", lines[1]);
@@ -155,6 +163,9 @@ namespace norvivia.Tests
                 Assert.Equal("False,<Non-broadcasted>,-90,802.11g,CCMP,Microsoft,00:50:F2:00:00:04,11,2462,Infrastructure,Adapter B", lines[6]);
                 Assert.Equal(new[] { "", "" }, lines.Skip(7));
                 Assert.Equal("Apple, Inc.", Vendors[0].VendorName);
+
+                // Without a vendor list, as when Data/oui.txt is missing, the vendor column is empty.
+                Assert.Equal("False,Strong,-45,802.11n,TKIP,,00:50:F2:00:00:03,6,2437,Infrastructure,Adapter A", Export(new List<Vendor>())[1]);
             }
         }
 

@@ -11,7 +11,7 @@ namespace sharpwrapi
         /// <summary>
         /// The 802.11 standard of each PHY type number.
         /// </summary>
-        private static readonly string[] standards = { "", "802.11 FHSS", "DSSS", "", "802.11ac", "802.11a", "802.11g", "802.11n", "802.11ac" };
+        private static readonly string[] standards = { "", "802.11 FHSS", "DSSS", "", "802.11a", "802.11a", "802.11g", "802.11n", "802.11ac" };
 
         private sharpwrapi_Win32.WlanBssEntry entry;
 

@@ -93,6 +93,8 @@ namespace norvivia
             // place the text. A null Text throws here.
             var txtPosPoint = radar.GetTextPosition(this.Elevation,  new Point(Convert.ToInt32(x), Convert.ToInt32(y)), this.Text.Length, i);
             g.DrawString(this.Text, drawFont, drawBrush, txtPosPoint.X, txtPosPoint.Y);
+            drawFont.Dispose();
+            drawBrush.Dispose();
         }
 
         /// <summary>

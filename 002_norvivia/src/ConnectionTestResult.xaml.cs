@@ -81,8 +81,8 @@ namespace norvivia
                     {
                         case 0:
                             // The order matters. Test 3 pings googleIp, which is set only by the
-                            // reply in test 2. If test 2 gets no reply, test 3 pings an empty
-                            // string.
+                            // reply in test 2. If test 2 gets no reply, test 3 has no address
+                            // and fails.
                             address = dnsAddress;
                             testName = NorviviaLocalResource.connectionTest1;
                             break;
@@ -103,46 +103,50 @@ namespace norvivia
                     //if the id associated with www.google.com which is two
                     if (address == "www.google.com")
                     {
-                        // This site is pinged once, and its result comes only from the reply
-                        // status. Because pass, fail and avgLatency stay 0, none of the grading
-                        // branches below match. The colors are then left from the previous test.
+                        // This site is pinged once, and its result and colors come only from the
+                        // reply status. Because pass, fail and avgLatency stay 0, none of the
+                        // grading branches below match. Only a successful reply gives its address.
                         pingRelpy = dnsPing.Send(address);
                         if (pingRelpy != null)
                         {
                             result = pingRelpy.Status.ToString() == "Success"
                                 ? "Pass"
                                 : "Fail";
-                            googleIp = pingRelpy.Address.ToString();
+                            bgColor = result == "Pass" ? "Green" : "Red";
+                            forgroundColor = "White";
+                            if (result == "Pass")
+                            {
+                                googleIp = pingRelpy.Address.ToString();
+                            }
                         }
                     }
                     //if the id associated with other number except for 2
-                    else if (address != null)
+                    else if (!string.IsNullOrEmpty(address))
                     {
-                        // Only this first ping uses a 1000 ms timeout and a 32-byte buffer. The
-                        // five later sends use the Ping defaults.
-                        pingRelpy = dnsPing.Send(address, 1000, new byte[32], new PingOptions());
                         for (int i = 0; i < 5; i++)
                         {
-                            // Each pass through the loop counts the reply already in hand, then
-                            // sends the next ping. That makes six sends, of which the first five
-                            // are graded.
+                            // Only the first ping uses a 1000 ms timeout and a 32-byte buffer. The
+                            // four later sends use the Ping defaults. Each reply is graded and its
+                            // latency added.
+                            pingRelpy = i == 0 ? dnsPing.Send(address, 1000, new byte[32], new PingOptions()) : dnsPing.Send(address);
                             if (!pingRelpy.Status.ToString().Equals("Success"))
                             {
-                                pingRelpy = dnsPing.Send(address);
                                 fail++;
                             }
                             else if (pingRelpy.Status.ToString().Equals("Success"))
                             {
-                                pingRelpy = dnsPing.Send(address);
                                 pass++;
                             }
-                            // The latency added here comes from the reply just sent, not from the
-                            // one that was counted above.
                             time += int.Parse(pingRelpy.RoundtripTime.ToString());
                         }
                         // This is integer division. For example, round trips adding up to 523 ms
                         // give 104, which is a Warning even if all five replies succeed.
                         avgLatency = time / 5;
+                    }
+                    // With no address to ping, none of the five pings succeeds.
+                    else
+                    {
+                        fail = 5;
                     }
                     //when all pings succeed, the result showing "Pass" in the column and the green colored background 
                     if (pass == 5 && avgLatency <= 100)
@@ -196,6 +200,7 @@ namespace norvivia
                             IsLink = true
                         });
                     }
+                    dnsPing.Dispose();
                 }
                 connectionTestResultList.ItemsSource = list;
             }

@@ -93,8 +93,8 @@ namespace norvivia
         /// passed in with the list of names. 
         /// 
         /// This function works on adapters that are enabled (and connected) as well
-        /// as those that are disabled (and disconnected). If the adapter is connected
-        /// we disable it, otherwise we enable it.
+        /// as those that are disabled (and disconnected). If the adapter is enabled
+        /// we disable it and vice versa.
         /// </remarks>
         public static void toggleEnableStateVerb(string adapter_description)
         {
@@ -104,9 +104,9 @@ namespace norvivia
             NetConDef netConDef = getConnectionForDevName(adapter_description);
             if (netConDef != null)
             {
-                // Unlike toggleEnableState, only a fully connected adapter counts as enabled here,
-                // so a media-disconnected adapter is offered Enable.
-                if (netConDef.props.Status != tagNETCON_STATUS.NCS_CONNECTED)
+                // As in toggleEnableState, both media-disconnected and connected count as enabled,
+                // and every other status is offered Enable.
+                if (netConDef.props.Status != tagNETCON_STATUS.NCS_MEDIA_DISCONNECTED && netConDef.props.Status != tagNETCON_STATUS.NCS_CONNECTED)
                 {
 
                     if (DialogResult.Yes == MessageBox.Show("You are about to enable \n" + adapter_description + "\nIs this Ok?", "Info", MessageBoxButtons.YesNo))

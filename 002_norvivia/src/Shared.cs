@@ -150,7 +150,7 @@ namespace norvivia
                     strNetworkMode = "DSSS";
                     break;
                 case 4:
-                    strNetworkMode = "802.11ac";
+                    strNetworkMode = "802.11a";
                     break;
                 case 5:
                     strNetworkMode = "802.11a";
@@ -277,10 +277,11 @@ namespace norvivia
                 //Getting a response stream.
                 if (response != null)
                 {
-                    StreamReader readStream = new StreamReader(response.GetResponseStream());
-
-                    return readStream.ReadToEnd();
-
+                    using (response)
+                    using (StreamReader readStream = new StreamReader(response.GetResponseStream()))
+                    {
+                        return readStream.ReadToEnd();
+                    }
                 }
             }
             catch (Exception ex)
@@ -370,9 +371,12 @@ namespace norvivia
             {
                 string url = "http://checkip.dyndns.org";
                 WebRequest req = System.Net.WebRequest.Create(url);
-                WebResponse resp = req.GetResponse();
-                StreamReader sr = new StreamReader(resp.GetResponseStream());
-                string response = sr.ReadToEnd().Trim();
+                string response;
+                using (WebResponse resp = req.GetResponse())
+                using (StreamReader sr = new StreamReader(resp.GetResponseStream()))
+                {
+                    response = sr.ReadToEnd().Trim();
+                }
                 // Takes the text after the first ':', drops one leading character and cuts at the
                 // first '<'. Any failure, including a reply without ':', returns an empty string.
                 string[] a = response.Split(':');

@@ -926,13 +926,14 @@ namespace norvivia.Model
 
         /// <summary>
         /// One poll. tick is advanced first so that addToRssiHistory sees the current value. Items
-        /// is rebuilt from scratch and history gains one snapshot.
+        /// and Adapters are rebuilt from scratch and history gains one snapshot.
         /// </summary>
         public void update(int selectedAdapter, int poolTimeoutSec, List<Vendor> vendorList)
         {
             NetworkItems.tick++;
 
             items.Clear();
+            adapters.Clear();
 
             RssiSnapshot snapshot = null;
             // When history is full, the oldest snapshot object is reused instead of allocating a
@@ -1056,10 +1057,10 @@ namespace norvivia.Model
             this.uniqueSSID.Clear();
             this.uniqueBSSID.Clear();
 
-            // Only the element at index 0 is held out of the sort and put back in front. The rest
-            // is ordered strongest first.
+            // Only a connected element at index 0 is held out of the sort and put back in front. The
+            // rest is ordered strongest first.
             NetworkItem connectedItem = null;
-            if (0 < items.Count)
+            if (0 < items.Count && items[0].Connected)
             {
                 connectedItem = items[0];
                 items.RemoveAt(0);
@@ -1341,13 +1342,14 @@ namespace norvivia.Model
                         }
                     }
 
-                    // Commas in vendor names become spaces for the same reason.
-                    if (ni.VendorBssid.Contains(","))
+                    // Commas in SSIDs and vendor names become spaces for the same reason. Without a
+                    // vendor list the vendor stays null and its column empty.
+                    if (ni.VendorBssid != null && ni.VendorBssid.Contains(","))
                     {
                         ni.VendorBssid = ni.VendorBssid.Replace(",", " ");
                     }
 
-                    writer.WriteLine(ni.Connected.ToString() + sep + ni.Ssid + sep + ni.Rssi + sep + ni.NetworkMode + sep + ni.DefaultEncryption + sep + ni.VendorBssid + sep + ni.Bssid + sep + channels + sep + frequencies + sep + ni.NetworkType + sep + adapterName);
+                    writer.WriteLine(ni.Connected.ToString() + sep + ni.Ssid.Replace(",", " ") + sep + ni.Rssi + sep + ni.NetworkMode + sep + ni.DefaultEncryption + sep + ni.VendorBssid + sep + ni.Bssid + sep + channels + sep + frequencies + sep + ni.NetworkType + sep + adapterName);
                 }
                 writer.WriteLine("");
             }
