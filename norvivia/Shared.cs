@@ -551,16 +551,5 @@ namespace norvivia
                 return AppDomain.CurrentDomain.BaseDirectory;
             }
         }
-
-        /// <summary>
-        /// Same mapping as GetRssiDoublePercent.
-        /// </summary>
-        public static double getRssiDoublePercent(int rssi)
-        {
-            if (rssi > -50) { rssi = -50; }
-            if (rssi < -100) { rssi = -100; }
-
-            return ((2 * rssi) + 200);
-        }
     }
 }

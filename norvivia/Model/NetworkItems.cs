@@ -150,7 +150,7 @@ namespace norvivia.Model
                 {
                     if (this.UsePercent)
                     {
-                        return (int)Shared.getRssiDoublePercent(this.value);
+                        return (int)Shared.GetRssiDoublePercent(this.value);
                     }
                     return this.value;
                 }
@@ -520,12 +520,11 @@ namespace norvivia.Model
                 {
                     if (this.charted != value)
                     {
-                        bool t = charted;
-                        bool t2 = value;
+                        bool oldValue = this.charted;
                         this.charted = value;
                         if (this.ChartedChanged != null)
                         {
-                            this.ChartedChanged(this, t, t2);
+                            this.ChartedChanged(this, oldValue, value);
                         }
                     }
                 }
@@ -758,11 +757,11 @@ namespace norvivia.Model
 
                 // Split always returns at least one element. For "x,y" the auth is "x" and the
                 // encryption is "y"; without a comma the encryption becomes "None".
-                string[] fml = network.DefaultSecutityAlgorithms.Split(new char[] { ',' });
-                if (fml != null && fml.Length > 0)
+                string[] algorithms = network.DefaultSecutityAlgorithms.Split(new char[] { ',' });
+                if (algorithms != null && algorithms.Length > 0)
                 {
-                    ni.DefaultAuth = fml[0];
-                    ni.DefaultEncryption = fml.Length > 1 ? fml[1] : "None";
+                    ni.DefaultAuth = algorithms[0];
+                    ni.DefaultEncryption = algorithms.Length > 1 ? algorithms[1] : "None";
                 }
 
                 ni.Bssid = network.MacAddress;
@@ -772,7 +771,7 @@ namespace norvivia.Model
                 // With a null or empty vendorList no lookup is done and VendorBssid stays null.
                 if (vendorList != null && vendorList.Count > 0)
                 {
-                    var vendor = vendorList.Where(x => x.Bssid == macAddress).Select(x => x).FirstOrDefault();
+                    var vendor = vendorList.Where(x => x.Bssid == macAddress).FirstOrDefault();
                     if (vendor != null)
                     {
                         ni.vendorBssid = vendor.VendorName;
@@ -819,25 +818,25 @@ namespace norvivia.Model
         {
             if (this.chartSetup.Count > 10)
             {
-                ChartItem defa = null;
+                ChartItem weakest = null;
                 foreach (var t in this.chartSetup)
                 {
-                    if (defa == null)
+                    if (weakest == null)
                     {
-                        defa = t;
+                        weakest = t;
                         continue;
                     }
                     else
                     {
-                        if (t.rssi < defa.rssi)
-                            defa = t;
+                        if (t.rssi < weakest.rssi)
+                            weakest = t;
                     }
                 }
 
-                if (defa != null)
+                if (weakest != null)
                 {
-                    this.chartSetup.Remove(defa);
-                    this.removeHistoryData(defa.ssid, defa.bssid);
+                    this.chartSetup.Remove(weakest);
+                    this.removeHistoryData(weakest.ssid, weakest.bssid);
                 }
             }
             this.chartSetup.Add(new ChartItem(ssid, bssid, rssi));
@@ -928,7 +927,7 @@ namespace norvivia.Model
         /// One poll. tick is advanced first so that addToRssiHistory sees the current value. Items
         /// and Adapters are rebuilt from scratch and history gains one snapshot.
         /// </summary>
-        public void update(int selectedAdapter, int poolTimeoutSec, List<Vendor> vendorList)
+        public void update(int selectedAdapter, int pollTimeoutSec, List<Vendor> vendorList)
         {
             NetworkItems.tick++;
 
@@ -957,7 +956,7 @@ namespace norvivia.Model
 
             for (int i = 0; i < numWireless; i++)
             {
-                sharpwrapi.IWrapiAdapter adapter = NetworkItems.getBuilder().GetAdapter(i) as sharpwrapi.IWrapiAdapter;
+                sharpwrapi.IWrapiAdapter adapter = NetworkItems.getBuilder().GetAdapter(i);
                 if (!filter.accept(i, adapter, selectedAdapter))
                 {
                     continue;
@@ -1012,7 +1011,7 @@ namespace norvivia.Model
                                 if (this.Filter.contributesToHistory(ni, network))
                                 {
                                     ni.SetCharted(true);
-                                    this.addToRssiHistory(snapshot, adapterName, network, poolTimeoutSec);
+                                    this.addToRssiHistory(snapshot, adapterName, network, pollTimeoutSec);
                                 }
                             }
                             else
@@ -1024,7 +1023,7 @@ namespace norvivia.Model
                                 if (added_networks < 10)
                                 {
                                     ni.Charted = true;
-                                    this.addToRssiHistory(snapshot, adapterName, network, poolTimeoutSec);
+                                    this.addToRssiHistory(snapshot, adapterName, network, pollTimeoutSec);
                                     added_networks++;
                                 }
                             }
@@ -1035,7 +1034,7 @@ namespace norvivia.Model
                         if (ni.LocatedNetwork)
                         {
                             ni.SetCharted(true);
-                            this.addToRssiHistory(snapshot, adapterName, network, poolTimeoutSec);
+                            this.addToRssiHistory(snapshot, adapterName, network, pollTimeoutSec);
                         }
                     }
 
@@ -1077,7 +1076,7 @@ namespace norvivia.Model
             // Rewrites every snapshot and point time as its age in seconds, oldest first. With 3
             // snapshots and a 5-second poll the times are 10, 5 and 0; with 100 snapshots the
             // oldest is 495.
-            int time = (Math.Min(NetworkItems.maxHistory, this.rssiHistory.Count) - 1) * poolTimeoutSec;
+            int time = (Math.Min(NetworkItems.maxHistory, this.rssiHistory.Count) - 1) * pollTimeoutSec;
             foreach (var h in rssiHistory)
             {
                 foreach (var ih in h.RssiValues)
@@ -1086,7 +1085,7 @@ namespace norvivia.Model
                 }
                 h.Time = time;
                 this.allRssi.AddRange(h.RssiValues);
-                time -= poolTimeoutSec;
+                time -= pollTimeoutSec;
             }
             // Clearing the flag here makes addAllNetworks apply to exactly one update.
             this.add_all_networks = false;
@@ -1201,13 +1200,13 @@ namespace norvivia.Model
         private static void updateConnectionDefinitions()
         {
             connection_defs.Clear();
-            Type shellType = Type.GetTypeFromCLSID(new Guid("5C63C1AD-3956-4FF8-8486-40034758315B"));
-            NETCONLib.INetSharingManager aa = (NETCONLib.INetSharingManager)Activator.CreateInstance(shellType);
-            IEnumerator enumerator = aa.EnumEveryConnection.GetEnumerator();
+            Type sharingManagerType = Type.GetTypeFromCLSID(new Guid("5C63C1AD-3956-4FF8-8486-40034758315B"));
+            NETCONLib.INetSharingManager sharingManager = (NETCONLib.INetSharingManager)Activator.CreateInstance(sharingManagerType);
+            IEnumerator enumerator = sharingManager.EnumEveryConnection.GetEnumerator();
             while (enumerator.MoveNext())
             {
                 NETCONLib.INetConnection connection = (NETCONLib.INetConnection)enumerator.Current;
-                NETCONLib.INetConnectionProps props = aa.get_NetConnectionProps(connection);
+                NETCONLib.INetConnectionProps props = sharingManager.get_NetConnectionProps(connection);
                 connection_defs.Add(new NetConDef(connection, props));
             }
         }
@@ -1306,7 +1305,7 @@ namespace norvivia.Model
             writer.WriteLine("Connected,SSID,Signal(dBm),Network Mode,Security,Vendor,BSSID,Channel,Frequency,Network Type,Adapter Description");
             for (int nwc = 0; nwc < numWireless; nwc++)
             {
-                currentItem = NetworkItems.getBuilder().GetAdapter(nwc) as sharpwrapi.IWrapiAdapter;
+                currentItem = NetworkItems.getBuilder().GetAdapter(nwc);
                 networks = currentItem.GetNetworks();
                 string adapterName = currentItem.Description;
                 int numNetworks = networks.NetworkCount;
