@@ -19,13 +19,13 @@ namespace norvivia
         private int fail;
         private int time;
         private int avgLatency;
-        private Ping dnsPing;
-        private PingReply pingRelpy;
+        private Ping ping;
+        private PingReply pingReply;
         private string address = string.Empty;
         private string result = string.Empty;
         private string bgColor = string.Empty;
         private string testName = string.Empty;
-        private string forgroundColor = string.Empty;
+        private string foregroundColor = string.Empty;
         private string googleIp = string.Empty;
 
         public Connectiontestresult()
@@ -71,7 +71,7 @@ namespace norvivia
                 //loop through 4 times through the list 
                 for (int id = 0; id < 4; id++)
                 {
-                    dnsPing = new Ping();
+                    ping = new Ping();
                     pass = 0;
                     fail = 0;
                     time = 0;
@@ -106,17 +106,17 @@ namespace norvivia
                         // This site is pinged once, and its result and colors come only from the
                         // reply status. Because pass, fail and avgLatency stay 0, none of the
                         // grading branches below match. Only a successful reply gives its address.
-                        pingRelpy = dnsPing.Send(address);
-                        if (pingRelpy != null)
+                        pingReply = ping.Send(address);
+                        if (pingReply != null)
                         {
-                            result = pingRelpy.Status.ToString() == "Success"
+                            result = pingReply.Status == IPStatus.Success
                                 ? "Pass"
                                 : "Fail";
                             bgColor = result == "Pass" ? "Green" : "Red";
-                            forgroundColor = "White";
+                            foregroundColor = "White";
                             if (result == "Pass")
                             {
-                                googleIp = pingRelpy.Address.ToString();
+                                googleIp = pingReply.Address.ToString();
                             }
                         }
                     }
@@ -128,16 +128,16 @@ namespace norvivia
                             // Only the first ping uses a 1000 ms timeout and a 32-byte buffer. The
                             // four later sends use the Ping defaults. Each reply is graded and its
                             // latency added.
-                            pingRelpy = i == 0 ? dnsPing.Send(address, 1000, new byte[32], new PingOptions()) : dnsPing.Send(address);
-                            if (!pingRelpy.Status.ToString().Equals("Success"))
+                            pingReply = i == 0 ? ping.Send(address, 1000, new byte[32], new PingOptions()) : ping.Send(address);
+                            if (pingReply.Status != IPStatus.Success)
                             {
                                 fail++;
                             }
-                            else if (pingRelpy.Status.ToString().Equals("Success"))
+                            else if (pingReply.Status == IPStatus.Success)
                             {
                                 pass++;
                             }
-                            time += int.Parse(pingRelpy.RoundtripTime.ToString());
+                            time += (int)pingReply.RoundtripTime;
                         }
                         // This is integer division. For example, round trips adding up to 523 ms
                         // give 104, which is a Warning even if all five replies succeed.
@@ -153,14 +153,14 @@ namespace norvivia
                     {
                         result = "Pass";
                         bgColor = "Green";
-                        forgroundColor = "White";
+                        foregroundColor = "White";
                     }
                     //when all pings fail, the result showing "Fail" in the column and the red colored background
                     else if (fail == 5)
                     {
                         result = "Fail";
                         bgColor = "Red";
-                        forgroundColor = "White";
+                        foregroundColor = "White";
                     }
                     //when some pings are passed or average lantency takes more than 100ms, the result showing "Warning" in the column 
                     //and the yellow colored background
@@ -168,7 +168,7 @@ namespace norvivia
                     {
                         result = "Warning";
                         bgColor = "Yellow";
-                        forgroundColor = "Black";
+                        foregroundColor = "Black";
                     }
 
                     //the column of addresses will be the hyper-link when the id is 2
@@ -181,7 +181,7 @@ namespace norvivia
                             Summary = string.Format("Ping: {0} of 5, {1} msec latency", pass, avgLatency),
                             Result = result,
                             BgColor = bgColor,
-                            FgColor = forgroundColor,
+                            FgColor = foregroundColor,
                             IsLink = false
                         });
                     }
@@ -196,11 +196,11 @@ namespace norvivia
                             Summary = string.Format("IP Address: {0}", googleIp),
                             Result = result,
                             BgColor = bgColor,
-                            FgColor = forgroundColor,
+                            FgColor = foregroundColor,
                             IsLink = true
                         });
                     }
-                    dnsPing.Dispose();
+                    ping.Dispose();
                 }
                 connectionTestResultList.ItemsSource = list;
             }
