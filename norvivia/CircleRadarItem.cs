@@ -57,15 +57,14 @@ namespace norvivia
         /// <summary>
         /// CircleRadarItem Parameterized Constuctor.
         /// </summary>
-        public CircleRadarItem(int id, int size, int az, int el, string text, Color color)
+        public CircleRadarItem(int id, int size, int signalStrength, int elevation, string text, Color color)
         {
-            // The az argument is stored as SignalStrength. Size sets both Width and Height, so the
-            // item is always drawn as a circle.
+            // Size sets both Width and Height, so the item is always drawn as a circle.
             this.Id = id;
             this.Width = size;
             this.Height = size;
-            this.SignalStrength = az;
-            this.Elevation = el;
+            this.SignalStrength = signalStrength;
+            this.Elevation = elevation;
             this.Text = text;
             this.SignalColor = color;
         }
@@ -87,11 +86,9 @@ namespace norvivia
             var rectangle = new RectangleF(pointOnPath, new SizeF(this.Width, this.Height));
 
             g.FillEllipse(drawBrush, rectangle);
-            var x = pointOnPath.X;
-            var y = pointOnPath.Y;
             // The point is rounded to integers, and the label length is passed so the radar can
             // place the text. A null Text throws here.
-            var txtPosPoint = radar.GetTextPosition(this.Elevation,  new Point(Convert.ToInt32(x), Convert.ToInt32(y)), this.Text.Length, i);
+            var txtPosPoint = radar.GetTextPosition(this.Elevation,  new Point(Convert.ToInt32(pointOnPath.X), Convert.ToInt32(pointOnPath.Y)), this.Text.Length, i);
             g.DrawString(this.Text, drawFont, drawBrush, txtPosPoint.X, txtPosPoint.Y);
             drawFont.Dispose();
             drawBrush.Dispose();

@@ -172,14 +172,14 @@ namespace norvivia
         /// <summary>
         /// GetNetworkType method.
         /// </summary>
-        /// <param name="rssId">rssId</param>
+        /// <param name="rssi">rssi</param>
         /// <returns></returns>
-        public static string GetNetworkType(int rssId)
+        public static string GetNetworkType(int rssi)
         {
             string strNetworkType = string.Empty;
             // Anything at or above -100 counts as an access point; only weaker values report "No
             // Access".
-            if (rssId >= -100)
+            if (rssi >= -100)
             {
                 strNetworkType = "Access Point";
             }
@@ -232,11 +232,11 @@ namespace norvivia
         {
             // Clamps to -100..-50 dBm, then maps linearly: -75 gives 50, -50 or stronger gives
             // 100, and -100 or weaker gives 0.
-            int rssiInPer = Convert.ToInt32(RssiInDbm);
-            if (rssiInPer > -50) { rssiInPer = -50; }
-            if (rssiInPer < -100) { rssiInPer = -100; }
+            int clampedDbm = RssiInDbm;
+            if (clampedDbm > -50) { clampedDbm = -50; }
+            if (clampedDbm < -100) { clampedDbm = -100; }
 
-            return ((2 * rssiInPer) + 200);
+            return ((2 * clampedDbm) + 200);
         }
 
         /// <summary>
@@ -379,11 +379,9 @@ namespace norvivia
                 }
                 // Takes the text after the first ':', drops one leading character and cuts at the
                 // first '<'. Any failure, including a reply without ':', returns an empty string.
-                string[] a = response.Split(':');
-                string a2 = a[1].Substring(1);
-                string[] a3 = a2.Split('<');
-                string ipAdd = a3[0];
-                return ipAdd;
+                string[] parts = response.Split(':');
+                string afterColon = parts[1].Substring(1);
+                return afterColon.Split('<')[0];
             }catch(Exception ex)
             {
                 return string.Empty;
