@@ -29,7 +29,7 @@ namespace sharpwrapi
 
         public IWrapiNetworkList GetNetworks()
         {
-            return new WrapiNetworkList(this.wlanInterface.BssList.Select(entry => (IWrapiNetwork)new WrapiNetwork(entry)));
+            return new WrapiNetworkList(this.wlanInterface.BssList.Select(entry => new WrapiNetwork(entry)));
         }
     }
 

@@ -101,7 +101,7 @@ namespace norvivia
             this.countText.Text = string.Format("SSIDs: {0}   BSSIDs: {1}", this.networkItems.UniqueSsidCount, this.networkItems.UniqueBssidCount);
 
             // A network keeps its angle from poll to poll, as it comes from its BSSID.
-            this.radar.UpdateItems(this.networkItems.Items.Select((ni, i) => (IRadarItem)new CircleRadarItem(
+            this.radar.UpdateItems(this.networkItems.Items.Select((ni, i) => new CircleRadarItem(
                 i, 8, Shared.CalculateRssiInPercent(ni.Rssi), Math.Abs(ni.Bssid.GetHashCode() % 360), ni.Ssid,
                 ni.LocatedNetwork ? System.Drawing.Color.Red : ni.Connected ? System.Drawing.Color.Lime : System.Drawing.Color.DeepSkyBlue)));
 
