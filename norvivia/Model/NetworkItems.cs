@@ -1234,7 +1234,7 @@ namespace norvivia.Model
         {
             Type shellType = Type.GetTypeFromCLSID(new Guid("13709620-C279-11CE-A49E-444553540000"));
             Shell32.Shell shell = (Shell32.Shell)Activator.CreateInstance(shellType);
-            Shell32.Folder rootFolder = shell.NameSpace(3);
+            Shell32.Folder rootFolder = shell.NameSpace(Shell32.ShellSpecialFolderConstants.ssfCONTROLS);
             Shell32.Folder conFolder = null;
             Shell32.FolderItem conFolderItem = null;
             foreach (Shell32.FolderItem fi in rootFolder.Items())
